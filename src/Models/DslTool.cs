@@ -1,0 +1,266 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using NPOI.SS.UserModel;
+using StringTool.Utilities;
+
+namespace StringTool.Models
+{
+    public class DslTool
+    {
+        private readonly List<FileInfo> _fileInfos = new List<FileInfo>();
+        private readonly Dictionary<string, string> _stringDict = new Dictionary<string, string>();
+
+        public void DslExecute()
+        {
+            string[] excelPaths = ExcelHelper.GetFiles(ToolConfig.I18nSourceDir);
+
+            foreach (string i in excelPaths)
+            {
+                if (i.ToLower().Contains("dslstring"))
+                {
+                    IWorkbook excel = ExcelHelper.CreateWorkbook(i);
+                    // The text-to-key dictionary is reset here for each workbook, so keys are
+                    // numbered again from DSL_1 for every workbook.
+                    ImportDsl();
+                    ReplaceAllDsl();
+                    UpdateDslSheet(i, excel);
+                }
+            }  
+        }
+
+        private void ImportDsl()
+        {
+            // The file list is never cleared, so with more than one dslstring workbook the same
+            // files are gathered again and processed again.
+            Utility.GetFiles(_fileInfos, ToolConfig.DslDir, ".dsl", true);
+            _stringDict.Clear();
+        }
+
+        private void ReplaceAllDsl()
+        {
+            if (_fileInfos == null || _fileInfos.Count == 0)
+            {
+
+                Log.Warning("没有检索到DSL文件");
+                return;
+            }
+
+            Log.Info($"检索到的DSL文件数 = {_fileInfos.Count}");
+
+            foreach (var i in _fileInfos)
+            {
+                if (!i.Name.ToLower().Contains("_old"))
+                {
+                    ReplaceDsl(i);
+                }
+            }
+        }
+
+        private void UpdateDslSheet(string filePath, IWorkbook excel)
+        {
+            try
+            {
+
+                if (excel == null)
+                {
+                    return;
+                }
+
+                var sheet = excel.GetSheetAt(0);
+                Log.Info($"开始更新DslSheet······" + "\n");
+                if (_stringDict.Count == 0)
+                {
+                    Log.Info("匹配到的Key数目为0，无需更新");
+                    return;
+                }
+                else
+                {
+                    Log.Info($"匹配到的Key数目 = {_stringDict.Count}" + "\n");
+                }
+
+                if (sheet == null)
+                {
+                    Log.Warning("Sheet = dslstring为null，停止更新");
+                    return;
+                }
+
+                int cnIndex = -1;
+                // The language header is read from row 1. If no "cn" column is found, cnIndex
+                // stays -1 and the later CreateCell call fails; that exception is logged by the
+                // catch.
+                foreach (var cell in sheet.GetRow(1).Cells)
+                {
+                    if (Utility.GetValue(cell).ToLower().Trim() == "cn")
+                    {
+                        cnIndex = cell.ColumnIndex;
+                        break;
+                    }
+                }
+                if (cnIndex == -1)
+                {
+                    Log.Error("没有找到CN列");
+                }
+                if (sheet.LastRowNum < 6)
+                {
+                    Log.Error("行数少于7");
+                }
+
+                // 找到已经存在的Key
+                Dictionary<string, int> addedRows = new Dictionary<string, int>();
+                // Rows 0 to 6 are header rows; key rows start at row 7 and are scanned from the
+                // bottom up.
+                for (int i = sheet.LastRowNum; i > 6; i--)
+                {
+                    var row = sheet.GetRow(i);
+                    if (row == null)
+                    {
+                        continue;
+                    }
+                    var cell = row.GetCell(0);
+                    if (cell == null)
+                    {
+                        continue;
+                    }
+                    string keyValue = Utility.GetValue(cell);
+                    // _stringDict maps Chinese text to key, so an existing row is found by
+                    // comparing its column-0 cell against the values (the keys). A key found twice
+                    // in the sheet makes Add throw, which aborts the whole update through the
+                    // catch below.
+                    if (_stringDict.Any(kv => kv.Value == keyValue))
+                    {
+                        addedRows.Add(keyValue, row.RowNum);
+                    }
+                }
+
+                // 把新的Key加进去
+                int offset = sheet.LastRowNum;
+                foreach (KeyValuePair<string, string> pair in _stringDict)
+                {
+                    if (!string.IsNullOrEmpty(pair.Value))
+                    {
+                        IRow row;
+                        if (addedRows.TryGetValue(pair.Value, out int lastNum))
+                        {
+                            row = sheet.GetRow(lastNum);
+                            if (row == null)
+                            {
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            // New keys go after the last used row. offset only grows, so new rows
+                            // never overwrite each other.
+                            offset++;
+                            row = sheet.CreateRow(offset);
+                        }
+                        row.CreateCell(0).SetCellValue(pair.Value);
+                        row.CreateCell(cnIndex).SetCellValue(pair.Key);
+                    }
+
+                }
+
+                ExcelHelper.WriteExcel(excel, filePath);
+
+                Log.Info($"更新DslSheet完成······" + "\n");
+            }
+            catch (Exception e)
+            {
+                Log.Error(e.Message + "\n" + e.StackTrace);
+            }
+
+        }
+
+        private void ReplaceDsl(FileInfo fileInfo)
+        {
+            Log.Info("======== 替换" + fileInfo.Name + "中 ========\n");
+
+            // 先把DSL里待替换的字符串存起来
+            using (FileStream fs = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+            {
+                using (StreamReader sr = new StreamReader(fs, Encoding.UTF8))
+                {
+                    Dictionary<string, string> targetDict = new Dictionary<string, string>();
+                    string fileName = fileInfo.Name.Replace(".dsl", "");
+                    // A match runs from the first quote before Chinese text to the last quote on
+                    // the line, so two literals on one line become a single match and get a single
+                    // key.
+                    var regex = new Regex(@"[""][\u4E00-\u9FA5A-Za-z0-9_]*[\u4e00-\u9fa5]+[\w\W]+[""]");
+
+                    int count = _stringDict.Count;
+
+                    while (!sr.EndOfStream)
+                    {
+                        string fileString = sr.ReadLine();
+
+                        if (string.IsNullOrEmpty(fileString))
+                            continue;
+
+                        foreach (Match i in regex.Matches(fileString))
+                        {
+                            string s = i.ToString();
+
+                            if (!targetDict.TryGetValue(s, out string foundValue))
+                            {
+                                // The dictionary is keyed on the text without quotes, so the same
+                                // Chinese text in any file reuses its key.
+                                string value = s.Replace("\"", "");
+                                if (_stringDict.TryGetValue(value, out string newValue))
+                                {
+                                    targetDict.Add(s, "\"" + newValue + "\"");
+                                }
+                                else
+                                {
+                                    count++;
+                                    // Keys are numbered from the dictionary size, so one run
+                                    // numbers from DSL_1 and no key repeats within a run. Keys
+                                    // from earlier runs already in the sheet are not read back, so
+                                    // a later run can hand out a DSL_n that already sits on
+                                    // another row.
+                                    newValue = $"DSL_{count}";
+                                    _stringDict.Add(value, newValue);
+                                    targetDict.Add(s, "\"" + newValue + "\"");
+                                }
+
+                                Log.Info("替换字符串" + s + " => Key分配 = " + newValue + "\n");
+                            }
+                        }
+                    }
+
+                    // The stream is closed before the file is read and rewritten below.
+                    fs.Close();
+                    sr.Close();
+
+                    // 生成新的DSL
+                    if (targetDict.Count == 0)
+                    {
+                        return;
+                    }
+
+                    var dslString = File.ReadAllText(fileInfo.FullName);
+
+                    // The backup is written before any replacement. Files whose names contain
+                    // "_old" are skipped when scanning, so backups are not processed again.
+                    File.WriteAllText(fileInfo.FullName.Replace(fileInfo.Name, fileName + "_old.dsl"), dslString);
+
+                    foreach (var oldStr in targetDict)
+                    {
+
+                        // Replacement works on the whole file text, so the same quoted literal
+                        // anywhere in the file takes its key, including places the line scan did
+                        // not match on their own.
+                        dslString = dslString.Replace(oldStr.Key, oldStr.Value);
+                    }
+
+                    File.WriteAllText(fileInfo.FullName, dslString);
+                }
+
+            }
+        }
+
+    }
+}
