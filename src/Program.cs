@@ -26,10 +26,10 @@ namespace StringTool
 			catch (Exception e)
 			{
 				Log.Error(e.Message + "\n" + e.StackTrace);
-				return 0;
+				return 1;
 			}
 
-			return 1;
+			return 0;
 		}
 	}
 }

@@ -1,10 +1,12 @@
+using System;
 using System.IO;
+using System.Linq;
 using StringTool.Utilities;
 
 namespace StringTool
 {
 	/// <summary>
-	/// All settings are static and stay unset until Init or Debug assigns them.
+	/// All settings are static and stay unset until Init, InitEnv or Debug assigns them.
 	/// </summary>
 	public class ToolConfig
 	{
@@ -67,8 +69,14 @@ namespace StringTool
 			}
 		}
 
+		/// <summary>
+		/// Reads the same settings, in Init's order, from environment variables named like the
+		/// members, and hands them to Init.
+		/// </summary>
 		public static void InitEnv()
 		{
+			Init(new[] { nameof(Mode), nameof(ExcelDir), nameof(LocalizationDir), nameof(StringLibPath), nameof(ExportCodeDir), nameof(ExportTbxDir), nameof(DslDir), nameof(BackupFileName), nameof(SelectFileName) }
+				.Select(Environment.GetEnvironmentVariable).ToArray());
 		}
 
 		public static void Debug()

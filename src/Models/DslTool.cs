@@ -23,9 +23,10 @@ namespace StringTool.Models
                 if (i.ToLower().Contains("dslstring"))
                 {
                     IWorkbook excel = ExcelHelper.CreateWorkbook(i);
-                    // The text-to-key dictionary is reset here for each workbook, so keys are
-                    // numbered again from DSL_1 for every workbook.
+                    // The text-to-key dictionary is reset here for each workbook and filled
+                    // with the keys its sheet already holds.
                     ImportDsl();
+                    ReadDslSheet(excel);
                     ReplaceAllDsl();
                     UpdateDslSheet(i, excel);
                 }
@@ -38,6 +39,21 @@ namespace StringTool.Models
             // files are gathered again and processed again.
             Utility.GetFiles(_fileInfos, ToolConfig.DslDir, ".dsl", true);
             _stringDict.Clear();
+        }
+
+        private void ReadDslSheet(IWorkbook excel)
+        {
+            var sheet = excel.GetSheetAt(0);
+            int cnIndex = ExcelHelper.GetColumnIndex(sheet.GetRow(1), GlobalConst.Cn);
+            for (int i = 7; i <= sheet.LastRowNum; i++)
+            {
+                var row = sheet.GetRow(i);
+                string key = row?.GetCell(0).GetValue();
+                if (!string.IsNullOrEmpty(key))
+                {
+                    _stringDict[row.GetCell(cnIndex).GetValue()] = key;
+                }
+            }
         }
 
         private void ReplaceAllDsl()
@@ -186,10 +202,9 @@ namespace StringTool.Models
                 {
                     Dictionary<string, string> targetDict = new Dictionary<string, string>();
                     string fileName = fileInfo.Name.Replace(".dsl", "");
-                    // A match runs from the first quote before Chinese text to the last quote on
-                    // the line, so two literals on one line become a single match and get a single
-                    // key.
-                    var regex = new Regex(@"[""][\u4E00-\u9FA5A-Za-z0-9_]*[\u4e00-\u9fa5]+[\w\W]+[""]");
+                    // A match ends at its literal's own closing quote, so two literals on one line
+                    // get a key each.
+                    var regex = new Regex(GlobalConst.RegexConst.RegexArg);
 
                     int count = _stringDict.Count;
 
@@ -216,11 +231,9 @@ namespace StringTool.Models
                                 else
                                 {
                                     count++;
-                                    // Keys are numbered from the dictionary size, so one run
-                                    // numbers from DSL_1 and no key repeats within a run. Keys
-                                    // from earlier runs already in the sheet are not read back, so
-                                    // a later run can hand out a DSL_n that already sits on
-                                    // another row.
+                                    // Keys are numbered from the dictionary size, which
+                                    // already holds the keys in the sheet, so new text is
+                                    // numbered after them.
                                     newValue = $"DSL_{count}";
                                     _stringDict.Add(value, newValue);
                                     targetDict.Add(s, "\"" + newValue + "\"");

@@ -737,7 +737,9 @@ namespace StringTool.Models
         {
             // The backup name is a second-resolution timestamp, so two backups in the same second
             // overwrite each other.
-            var generator = new ProtoGeneratorBackup(ToolConfig.LocalizationDir + $"Backup/{DateTime.Now:yyyy-MM-dd HHmmss}.bytes ", _uintDictionary, _stringDictionary);
+            var backupPath = ToolConfig.LocalizationDir + $"Backup/{DateTime.Now:yyyy-MM-dd HHmmss}.bytes ";
+            Utility.CreateDir(backupPath);
+            var generator = new ProtoGeneratorBackup(backupPath, _uintDictionary, _stringDictionary);
             generator.Write();
         }
 
@@ -1353,7 +1355,7 @@ namespace StringTool.Models
             ISheet sheet = workbook.CreateSheet();
             IRow head = sheet.CreateRow(0);
             int cellIndex = 0;
-            Dictionary<string, int> headIndexMap = new Dictionary<string, int>();
+            Dictionary<string, int> headIndexMap = new Dictionary<string, int>(StringComparer.InvariantCultureIgnoreCase);
             // The headers are one column per language from _langDict, followed by a "New"-prefixed
             // copy of each.
             foreach (var label in _langDict.Values)

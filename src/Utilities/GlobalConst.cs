@@ -35,9 +35,9 @@ namespace StringTool.Utilities
         {
             /// <summary>
             /// Matches a double-quoted literal containing at least one CJK character, followed by
-            /// at least one further character before the closing quote.
+            /// at least one further character before its own closing quote.
             /// </summary>
-            public const string RegexArg = "[\"][\\u4E00-\\u9FA5A-Za-z0-9_]*[\\u4e00-\\u9fa5]+[\\w\\W]+[\"]";
+            public const string RegexArg = "[\"][\\u4E00-\\u9FA5A-Za-z0-9_]*[\\u4e00-\\u9fa5]+[^\"]+[\"]";
         }
     }
 }
