@@ -230,11 +230,14 @@ namespace StringTool.Models
                                 }
                                 else
                                 {
-                                    count++;
-                                    // Keys are numbered from the dictionary size, which
-                                    // already holds the keys in the sheet, so new text is
-                                    // numbered after them.
-                                    newValue = $"DSL_{count}";
+                                    // Keys are numbered on from the dictionary size, which
+                                    // already holds the keys in the sheet, skipping any key
+                                    // in use, so new text never shares a key.
+                                    do
+                                    {
+                                        count++;
+                                        newValue = $"DSL_{count}";
+                                    } while (_stringDict.ContainsValue(newValue));
                                     _stringDict.Add(value, newValue);
                                     targetDict.Add(s, "\"" + newValue + "\"");
                                 }

@@ -282,7 +282,7 @@ namespace StringTool.Models
             // the library header row.
             for (var i = 0; i < headRow.LastCellNum; i++)
             {
-                string headName = Utility.GetValue(headRow.Cells[i]);
+                string headName = Utility.GetValue(headRow.GetCell(i));
                 // 寻找另一个表格对应列
                 int libRowIndex = ExcelHelper.GetColumnIndex(libRow, headName);
                 if (libRowIndex != -1)
@@ -390,6 +390,7 @@ namespace StringTool.Models
                 for (int rowIndex = Constant.I18NStartRow; rowIndex < rowCount + 1; rowIndex++)
                 {
                     IRow row = sheet.GetRow(rowIndex);
+                    if (row == null) continue;
                     string cnText = GetValue(row.GetCell(cnColumnIndex));
                     string key = GetValue(row.GetCell(0));
                     // An entry is recorded only when CN has text and this language's cell is
@@ -540,7 +541,7 @@ namespace StringTool.Models
             {
                 if (File.Exists(dir))
                 {
-                    IWorkbook workbook = WorkbookFactory.Create(File.Open(dir, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+                    IWorkbook workbook = ExcelHelper.CreateWorkbook(dir);
                     for (int i = 0; i < workbook.NumberOfSheets; i++)
                     {
                         ISheet sheet = workbook.GetSheetAt(i);
@@ -579,7 +580,7 @@ namespace StringTool.Models
                     && !headText.Equals("summary", StringComparison.InvariantCultureIgnoreCase)
                     && !headText.Equals("remark", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    columnIndices.Add(i);
+                    columnIndices.Add(cell.ColumnIndex);
                 }
             }
 
@@ -591,7 +592,7 @@ namespace StringTool.Models
                 {
                     int columnIndex = columnIndices[i];
                     // 清空数据
-                    languageTemp.GetCell(columnIndex)?.SetCellValue(string.Empty);
+                    languageTemp?.GetCell(columnIndex)?.SetCellValue(string.Empty);
                 }
             }
         }
@@ -646,9 +647,10 @@ namespace StringTool.Models
             for (int rowIndex = sheet.LastRowNum; rowIndex > 6; rowIndex--)
             {
                 IRow row = sheet.GetRow(rowIndex);
+                if (row == null) continue;
                 string text = GetValue(row.GetCell(cnIndex));
                 // 3.2 遍历行的所有列
-                for (int columnIndex = 0; columnIndex < languageRow.Cells.Count; columnIndex++)
+                for (int columnIndex = 0; columnIndex < languageRow.LastCellNum; columnIndex++)
                 {
                     // 3.3 如果是ID、CN或者Key列则跳过 除此之外以CN相应文本匹配其他列 匹配到则替换
                     if (columnIndex != 0 && columnIndex != cnIndex)
@@ -1055,7 +1057,7 @@ namespace StringTool.Models
                             if (!string.IsNullOrEmpty(summary))
                             {
                                 codeString.Append($"       /// <summary>\n");
-                                codeString.Append($"       /// {summary}\n");
+                                codeString.Append($"       /// {summary.Replace("\n", "\n       /// ")}\n");
                                 codeString.Append($"       /// </summary>\n");
                             }
 

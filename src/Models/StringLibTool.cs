@@ -71,7 +71,7 @@ namespace StringTool.Models
                 // matching library name are left out of the map.
                 for (int cellIndex = 0; cellIndex < importDataHeader.LastCellNum; cellIndex++)
                 {
-                    string columnName = importDataHeader.Cells[cellIndex].GetValue();
+                    string columnName = importDataHeader.GetCell(cellIndex).GetValue();
                     int columnIndex = ExcelHelper.GetColumnIndex(librarySheetHeader, columnName);
                     if(columnIndex==-1)continue;
                     _columnIndexMap.Add(cellIndex,columnIndex);

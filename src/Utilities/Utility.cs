@@ -123,7 +123,8 @@ namespace StringTool.Utilities
 		{
 			if(cell == null) return string.Empty;
 			string value;
-			switch(cell.CellType)
+			// A formula cell is read as its cached result, by that result's type.
+			switch(cell.CellType == CellType.Formula ? cell.CachedFormulaResultType : cell.CellType)
 			{
 			case CellType.Blank:
 				value = string.Empty;
@@ -137,7 +138,7 @@ namespace StringTool.Utilities
 				value = cell.StringCellValue;
 				break;
 			case CellType.Formula:
-				// Formula cells are read through their cached string result.
+				// Not reached: formula cells are read through their cached result's type above.
 				value = cell.StringCellValue;
 				break;
 			case CellType.Unknown:

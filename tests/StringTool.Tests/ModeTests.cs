@@ -19,20 +19,21 @@ namespace StringTool.Tests
             Assert.Equal(0, w.Run(w.Args(1)).Code);
             Assert.Equal("item_1", w.Cell("Loc/I18nSource/configstring.xlsx", 7, 0));
             Assert.Equal("Sword", w.Cell("Loc/I18nSource/configstring.xlsx", 7, 2));
-            Assert.Equal("OK", w.Cell(Base, 7, 3));
-            // Base sheets are cleared first, so text the library lacks is dropped.
-            Assert.Equal("", w.Cell(Base, 8, 3));
+            Assert.Equal("OK", w.Cell(Base, 7, 4));
+            // Base sheets are cleared first, so text the library lacks is dropped; cn stays.
+            Assert.Equal(new[] { "", "取消" }, new[] { w.Cell(Base, 9, 4), w.Cell(Base, 9, 3) });
         }
 
         [Fact]
         public void Export_WritesOnePackPerLanguageAndTheReaderCode()
         {
             var w = new Workspace();
+            w.Sheet(Prefab, "prefabstring", 1, new[] { "key", "cn", "en" }, new object[] { "p_ok", "好的", "" }, new object[] { "p_sum", "=1+2", "=1>0" });
             Assert.Equal(0, w.Run(w.Args(2)).Code);
             var en = w.Pack("en");
-            Assert.Equal("Old", en.UIntKeyDict[1001]);
-            Assert.Equal("好的", w.Pack("cn").StringKeyDict["p_ok"]);
-            Assert.Contains("public const uint Key_1001 = 1001;", File.ReadAllText(w.Path("code/LangKey.cs")));
+            Assert.Equal(new[] { "Old", "True" }, new[] { en.UIntKeyDict[1001], en.StringKeyDict["p_sum"] });
+            Assert.Equal(new[] { "好的", "3" }, new[] { w.Pack("cn").StringKeyDict["p_ok"], w.Pack("cn").StringKeyDict["p_sum"] });
+            Assert.Contains("/// 确定\n       /// 按钮\n       /// </summary>\n       public const uint Key_1001 = 1001;", File.ReadAllText(w.Path("code/LangKey.cs")));
             Assert.Contains("{Language.EN, \"en\"}", File.ReadAllText(w.Path("code/I18NStringReader.cs")));
         }
 
@@ -64,17 +65,19 @@ namespace StringTool.Tests
         public void Dsl_KeysEachLiteralAndKeepsTheKeysOfEarlierRuns()
         {
             var w = new Workspace();
+            const string dsl = "Loc/I18nSource/dslstring.xlsx";
+            // DSL_1 was taken out of the sheet, so the next free key is DSL_3.
+            w.Sheet(dsl, "dslstring", 1, new[] { "key", "cn", "en" }, new object[] { "DSL_2", "旧的", "Old" });
             File.WriteAllText(w.Path("dsl/quest.dsl"), "show(\"宝剑\", \"sword\");\n");
             Assert.Equal(0, w.Run(w.Args(4)).Code);
-            Assert.Equal("show(\"DSL_1\", \"sword\");\n", File.ReadAllText(w.Path("dsl/quest.dsl")));
+            Assert.Equal("show(\"DSL_3\", \"sword\");\n", File.ReadAllText(w.Path("dsl/quest.dsl")));
             Assert.Equal("show(\"宝剑\", \"sword\");\n", File.ReadAllText(w.Path("dsl/quest_old.dsl")));
 
             File.WriteAllText(w.Path("dsl/talk.dsl"), "say(\"新的对话\");\n");
             Assert.Equal(0, w.Run(w.Args(4)).Code);
-            Assert.Equal("say(\"DSL_2\");\n", File.ReadAllText(w.Path("dsl/talk.dsl")));
-            const string dsl = "Loc/I18nSource/dslstring.xlsx";
-            Assert.Equal(new[] { "DSL_1", "宝剑", "DSL_2", "新的对话" },
-                new[] { w.Cell(dsl, 7, 0), w.Cell(dsl, 7, 1), w.Cell(dsl, 8, 0), w.Cell(dsl, 8, 1) });
+            Assert.Equal("say(\"DSL_4\");\n", File.ReadAllText(w.Path("dsl/talk.dsl")));
+            Assert.Equal(new[] { "DSL_2", "旧的", "DSL_3", "宝剑", "DSL_4", "新的对话" },
+                new[] { w.Cell(dsl, 7, 0), w.Cell(dsl, 7, 1), w.Cell(dsl, 8, 0), w.Cell(dsl, 8, 1), w.Cell(dsl, 9, 0), w.Cell(dsl, 9, 1) });
         }
 
         [Fact]
@@ -85,7 +88,7 @@ namespace StringTool.Tests
             const string export = "Loc/Localization_en.xlsx";
             Assert.Equal(new[] { "CN", "p_ok", "好的", "" }, new[] { w.Cell(export, 0, 1), w.Cell(export, 1, 0), w.Cell(export, 1, 1), w.Cell(export, 2, 0) });
 
-            w.Sheet(export, "en", 0, new[] { "KEY", "CN", "en" }, new object[] { "p_ok", "好的", "Fine" });
+            w.Sheet(export, "en", 0, new[] { "KEY", null, "CN", "en" }, new object[] { "p_ok", null, "好的", "Fine" });
             Assert.Equal(0, w.Run(w.Args(5)).Code);
             Assert.Equal(new[] { "p_ok", "好的", "Fine" }, Enumerable.Range(0, 3).Select(c => w.Cell("Loc/StringLib.xlsx", 9, c)));
 

@@ -22,8 +22,9 @@ namespace StringTool.Tests
             foreach (var dir in new[] { "table", "Loc/I18nSource", "code", "tbx", "dsl" })
                 Directory.CreateDirectory(Path(dir));
             Sheet("table/Item.xlsx", "item", 1, new[] { "id", "key_name", "name" }, new object[] { 1.0, "item_1", "宝剑" });
-            Sheet("Loc/I18nSource/basestring.xlsx", "basestring", 1, new[] { "id", "summary", "cn", "en" },
-                new object[] { 1001.0, "确定按钮", "确定", "Old" }, new object[] { 1002.0, "", "取消", "Stale" });
+            // A blank header column, an empty row in the data range and a summary over two lines.
+            Sheet("Loc/I18nSource/basestring.xlsx", "basestring", 1, new[] { "id", "summary", null, "cn", "en" },
+                new object[] { 1001.0, "确定\n按钮", null, "确定", "Old" }, null, new object[] { 1002.0, "", null, "取消", "Stale" });
             Sheet("Loc/I18nSource/configstring.xlsx", "configstring", 1, new[] { "key", "cn", "en" });
             Sheet("Loc/I18nSource/prefabstring.xlsx", "prefabstring", 1, new[] { "key", "cn", "en" }, new object[] { "p_ok", "好的", "" });
             Sheet("Loc/I18nSource/dslstring.xlsx", "dslstring", 1, new[] { "key", "cn", "en" });
@@ -36,7 +37,8 @@ namespace StringTool.Tests
             new[] { mode.ToString(), "table/", "Loc/", "Loc/StringLib.xlsx", "code/", "tbx/", "dsl/", backup }.Concat(select).ToArray();
 
         /// <summary>
-        /// Headers on headRow; data from row 7, or from row 1 under headers on row 0.
+        /// Headers on headRow; data from row 7, or from row 1 under headers on row 0. A null row or
+        /// cell is left out, and a text starting with = is a formula.
         /// </summary>
         public void Sheet(string file, string name, int headRow, string[] head, params object[][] rows)
         {
@@ -46,13 +48,16 @@ namespace StringTool.Tests
             var all = rows.Prepend(head).ToArray();
             for (int r = 0; r < all.Length; r++)
             {
+                if (all[r] == null) continue;
                 var row = sheet.CreateRow(r == 0 ? headRow : r + (headRow == 0 ? 0 : 6));
                 for (int c = 0; c < all[r].Length; c++)
                 {
                     if (all[r][c] is double number) row.CreateCell(c).SetCellValue(number);
-                    else row.CreateCell(c).SetCellValue((string)all[r][c]);
+                    else if (all[r][c] is string text && text.StartsWith("=")) row.CreateCell(c).SetCellFormula(text.Substring(1));
+                    else if (all[r][c] != null) row.CreateCell(c).SetCellValue((string)all[r][c]);
                 }
             }
+            XSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
             using (var stream = File.Create(Path(file))) workbook.Write(stream);
         }
 
