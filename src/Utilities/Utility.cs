@@ -137,10 +137,6 @@ namespace StringTool.Utilities
 			case CellType.String:
 				value = cell.StringCellValue;
 				break;
-			case CellType.Formula:
-				// Not reached: formula cells are read through their cached result's type above.
-				value = cell.StringCellValue;
-				break;
 			case CellType.Unknown:
 				value = string.Empty;
 				break;
