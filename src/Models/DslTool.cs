@@ -44,8 +44,8 @@ namespace StringTool.Models
         private void ReadDslSheet(IWorkbook excel)
         {
             var sheet = excel.GetSheetAt(0);
-            int cnIndex = ExcelHelper.GetColumnIndex(sheet.GetRow(1), GlobalConst.Cn);
-            for (int i = 7; i <= sheet.LastRowNum; i++)
+            int cnIndex = ExcelHelper.GetColumnIndex(sheet.GetRow(ToolConfig.ColumnNameRow), GlobalConst.Cn);
+            for (int i = Constant.I18NStartRow; i <= sheet.LastRowNum; i++)
             {
                 var row = sheet.GetRow(i);
                 string key = row?.GetCell(0).GetValue();
@@ -108,7 +108,7 @@ namespace StringTool.Models
                 // The language header is read from row 1. If no "cn" column is found, cnIndex
                 // stays -1 and the later CreateCell call fails; that exception is logged by the
                 // catch.
-                foreach (var cell in sheet.GetRow(1).Cells)
+                foreach (var cell in sheet.GetRow(ToolConfig.ColumnNameRow).Cells)
                 {
                     if (Utility.GetValue(cell).ToLower().Trim() == "cn")
                     {
@@ -129,7 +129,7 @@ namespace StringTool.Models
                 Dictionary<string, int> addedRows = new Dictionary<string, int>();
                 // Rows 0 to 6 are header rows; key rows start at row 7 and are scanned from the
                 // bottom up.
-                for (int i = sheet.LastRowNum; i > 6; i--)
+                for (int i = sheet.LastRowNum; i >= Constant.I18NStartRow; i--)
                 {
                     var row = sheet.GetRow(i);
                     if (row == null)

@@ -277,7 +277,7 @@ namespace StringTool.Models
         private Dictionary<int, int> GetIndexMap(ISheet sheet, IRow libRow)
         {
             Dictionary<int, int> result = new Dictionary<int, int>();
-            IRow headRow = sheet.GetRow(1);
+            IRow headRow = sheet.GetRow(ToolConfig.ColumnNameRow);
             // Header names are read from sheet row 1, which is the second row, and matched against
             // the library header row.
             for (var i = 0; i < headRow.LastCellNum; i++)
@@ -356,7 +356,7 @@ namespace StringTool.Models
         {
             var workbook = ExcelHelper.CreateWorkbook(path);
             ISheet sheet = workbook.GetSheetAt(0);
-            IRow head = sheet.GetRow(1);
+            IRow head = sheet.GetRow(ToolConfig.ColumnNameRow);
             // 过滤有用的列
             Dictionary<int, string> langDict = new Dictionary<int, string>();
             // Every header other than cn, id, key, summary and remark counts as a language column.
@@ -465,7 +465,7 @@ namespace StringTool.Models
             var keyCells = new List<int>(); // 列索引
             var cnCells = new List<int>();
 
-            IRow languageRow = sheet.GetRow(1);
+            IRow languageRow = sheet.GetRow(ToolConfig.ColumnNameRow);
             for (int columnIndex = 0; columnIndex < languageRow.LastCellNum; columnIndex++)
             {
                 ICell cell = languageRow.GetCell(columnIndex);
@@ -567,7 +567,7 @@ namespace StringTool.Models
         private void ClearTranslatedString(IWorkbook workbook)
         {
             ISheet sheet = workbook.GetSheetAt(0);
-            IRow languageRow = sheet.GetRow(1);
+            IRow languageRow = sheet.GetRow(ToolConfig.ColumnNameRow);
             List<int> columnIndices = new List<int>();
             for (int i = 0; i < languageRow.Cells.Count; i++)
             {
@@ -631,7 +631,7 @@ namespace StringTool.Models
             Dictionary<int, int> columnRelations = GetIndexMap(sheet, libColumnName);
 
             // 2 通过CN，对所有的行进行筛选，评估如何使用国际化库文本替代现在的文本
-            IRow languageRow = sheet.GetRow(1);
+            IRow languageRow = sheet.GetRow(ToolConfig.ColumnNameRow);
             int cnIndex = ExcelHelper.GetColumnIndex(languageRow, "cn");
             if (cnIndex == -1)
             {
@@ -644,7 +644,7 @@ namespace StringTool.Models
             }
 
             // 从下往上，要不然会出现错误
-            for (int rowIndex = sheet.LastRowNum; rowIndex > 6; rowIndex--)
+            for (int rowIndex = sheet.LastRowNum; rowIndex >= Constant.I18NStartRow; rowIndex--)
             {
                 IRow row = sheet.GetRow(rowIndex);
                 if (row == null) continue;
@@ -682,7 +682,7 @@ namespace StringTool.Models
 
             IWorkbook workbook = ExcelHelper.CreateWorkbook(path);
             ISheet sheet = workbook.GetSheetAt(0);
-            int cnIndex = ExcelHelper.GetColumnIndex(sheet.GetRow(1), "cn");
+            int cnIndex = ExcelHelper.GetColumnIndex(sheet.GetRow(ToolConfig.ColumnNameRow), "cn");
             if (cnIndex == -1)
             {
                 Log.Error("没有找到CN列");
@@ -693,7 +693,7 @@ namespace StringTool.Models
                 Log.Error($"表头错误，行数少于{Constant.I18NStartRow}");
             }
 
-            for (int rowIndex = sheet.LastRowNum; rowIndex >= 7; rowIndex--)
+            for (int rowIndex = sheet.LastRowNum; rowIndex >= Constant.I18NStartRow; rowIndex--)
             {
                 IRow row = sheet.GetRow(rowIndex);
                 if (row != null)
@@ -773,7 +773,7 @@ namespace StringTool.Models
                     int startIndex = -1;
                     int endIndex = -1;
                     // 这里必须是当前表格实际行数，LastRowNum表示索引
-                    for (int i = 7; i < (sheet.LastRowNum + 1); i++)
+                    for (int i = Constant.I18NStartRow; i < (sheet.LastRowNum + 1); i++)
                     {
                         IRow row = sheet.GetRow(i);
                         if (startIndex == -1)
@@ -826,7 +826,7 @@ namespace StringTool.Models
             // Cleared for each sheet, so _langDict always reflects only the last sheet read.
             // CreateDiffFile relies on this and uses the headers of the last file Diff visited.
             _langDict.Clear();
-            foreach (ICell cell in sheet.GetRow(1).Cells)
+            foreach (ICell cell in sheet.GetRow(ToolConfig.ColumnNameRow).Cells)
             {
                 var text = GetValue(cell).ToLower().Trim();
                 // Key列和CN列不导出
@@ -843,7 +843,7 @@ namespace StringTool.Models
             var keyCells = new List<int>(); // 列索引
             var cnCells = new List<int>();
 
-            IRow languageRow = sheet.GetRow(1);
+            IRow languageRow = sheet.GetRow(ToolConfig.ColumnNameRow);
             for (int columnIndex = 0; columnIndex < languageRow.LastCellNum; columnIndex++)
             {
                 ICell cell = languageRow.GetCell(columnIndex);
@@ -1017,7 +1017,7 @@ namespace StringTool.Models
             codeString.Append("    {\n");
 
             int summaryIndex = -1;
-            foreach (var cell in sheet.GetRow(1).Cells)
+            foreach (var cell in sheet.GetRow(ToolConfig.ColumnNameRow).Cells)
             {
                 // StringCellValue is read directly here, so the header row of the base sheet is
                 // expected to hold text cells.

@@ -34,12 +34,12 @@ namespace StringTool.Models
             ReadLib(ToolConfig.StringLibPath);
             Dictionary<string,IRow> chineseMap = new Dictionary<string, IRow>();
             ISheet sheet = _lib.GetSheetAt(0);
-            IRow columnNameRow = sheet.GetRow(1);
+            IRow columnNameRow = sheet.GetRow(ToolConfig.ColumnNameRow);
             int cnIndex = ExcelHelper.GetColumnIndex(columnNameRow, GlobalConst.Cn);
             int maxRowIndex = sheet.LastRowNum;
             // Rows 0 to 6 are description rows, so data starts at index 7; the bound includes
             // LastRowNum.
-            for (int i = 7; i < maxRowIndex+1; i++)
+            for (int i = Constant.I18NStartRow; i < maxRowIndex+1; i++)
             {
                 IRow row = sheet.GetRow(i);
                 if(row==null)continue;
@@ -66,7 +66,7 @@ namespace StringTool.Models
                 ISheet importSheet = importData.GetSheetAt(0);
                 ISheet librarySheet = _lib.GetSheetAt(0);
                 IRow importDataHeader = importSheet.GetRow(0);
-                IRow librarySheetHeader = librarySheet.GetRow(1);
+                IRow librarySheetHeader = librarySheet.GetRow(ToolConfig.ColumnNameRow);
                 // Import headers are on row 0 while library headers are on row 1; columns with no
                 // matching library name are left out of the map.
                 for (int cellIndex = 0; cellIndex < importDataHeader.LastCellNum; cellIndex++)
@@ -99,11 +99,11 @@ namespace StringTool.Models
             }
 
             ISheet sheet = _lib.GetSheetAt(0);
-            IRow row = sheet.GetRow(1);
+            IRow row = sheet.GetRow(ToolConfig.ColumnNameRow);
             int maxRowIndex = sheet.LastRowNum;
             int cnIndex = ExcelHelper.GetColumnIndex(row, GlobalConst.Cn);
             // 前七行是说明 从第八行开始
-            for (int i = 7; i < maxRowIndex+1;i++)
+            for (int i = Constant.I18NStartRow; i < maxRowIndex+1;i++)
             {
                 string cn = sheet.GetRow(i)?.GetCell(cnIndex).GetValue();
                 if(string.IsNullOrEmpty(cn))continue;
