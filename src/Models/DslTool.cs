@@ -18,17 +18,17 @@ namespace StringTool.Models
         {
             string[] excelPaths = ExcelHelper.GetFiles(ToolConfig.I18nSourceDir);
 
-            foreach (string i in excelPaths)
+            foreach (string path in excelPaths)
             {
-                if (i.ToLower().Contains("dslstring"))
+                if (path.ToLower().Contains("dslstring"))
                 {
-                    IWorkbook excel = ExcelHelper.CreateWorkbook(i);
+                    IWorkbook excel = ExcelHelper.CreateWorkbook(path);
                     // The text-to-key dictionary is reset here for each workbook and filled
                     // with the keys its sheet already holds.
                     ImportDsl();
                     ReadDslSheet(excel);
                     ReplaceAllDsl();
-                    UpdateDslSheet(i, excel);
+                    UpdateDslSheet(path, excel);
                 }
             }  
         }
@@ -67,11 +67,11 @@ namespace StringTool.Models
 
             Log.Info($"检索到的DSL文件数 = {_fileInfos.Count}");
 
-            foreach (var i in _fileInfos)
+            foreach (var fileInfo in _fileInfos)
             {
-                if (!i.Name.ToLower().Contains("_old"))
+                if (!fileInfo.Name.ToLower().Contains("_old"))
                 {
-                    ReplaceDsl(i);
+                    ReplaceDsl(fileInfo);
                 }
             }
         }
@@ -159,9 +159,9 @@ namespace StringTool.Models
                     if (!string.IsNullOrEmpty(pair.Value))
                     {
                         IRow row;
-                        if (addedRows.TryGetValue(pair.Value, out int lastNum))
+                        if (addedRows.TryGetValue(pair.Value, out int rowNum))
                         {
-                            row = sheet.GetRow(lastNum);
+                            row = sheet.GetRow(rowNum);
                             if (row == null)
                             {
                                 continue;
@@ -215,9 +215,9 @@ namespace StringTool.Models
                         if (string.IsNullOrEmpty(fileString))
                             continue;
 
-                        foreach (Match i in regex.Matches(fileString))
+                        foreach (Match match in regex.Matches(fileString))
                         {
-                            string s = i.ToString();
+                            string s = match.ToString();
 
                             if (!targetDict.TryGetValue(s, out string foundValue))
                             {

@@ -137,8 +137,8 @@ namespace StringTool.Models
             // 遍历
             foreach (var path in files)
             {
-                var sheetName = path.ToLower();
-                if (sheetName.Contains("configstring"))
+                var name = path.ToLower();
+                if (name.Contains("configstring"))
                 {
                     UpdateConfigSheet(path);
                     // Translation runs before classification, so the packs include text just
@@ -146,19 +146,19 @@ namespace StringTool.Models
                     TranslateString(path, lib.ColumnNameRow, lib.ChineseMap);
                     CategoricalData(path);
                 }
-                else if (sheetName.Contains("basestring"))
+                else if (name.Contains("basestring"))
                 {
                     TranslateString(path, lib.ColumnNameRow, lib.ChineseMap);
                     CategoricalData(path);
                     // The last basestring file in the list is the one used to generate LangKey.cs.
                     baseString = path;
                 }
-                else if (sheetName.Contains("prefabstring"))
+                else if (name.Contains("prefabstring"))
                 {
                     TranslateString(path, lib.ColumnNameRow, lib.ChineseMap);
                     CategoricalData(path);
                 }
-                else if (sheetName.Contains("dslstring"))
+                else if (name.Contains("dslstring"))
                 {
                     TranslateString(path, lib.ColumnNameRow, lib.ChineseMap);
                     CategoricalData(path);
@@ -211,21 +211,21 @@ namespace StringTool.Models
             var files = ExcelHelper.GetFiles(ToolConfig.I18nSourceDir);
             foreach (var path in files)
             {
-                var sheetName = path.ToLower();
-                if (sheetName.Contains("configstring"))
+                var name = path.ToLower();
+                if (name.Contains("configstring"))
                 {
                     CategoricalData(path);
                 }
-                else if (sheetName.Contains("basestring"))
+                else if (name.Contains("basestring"))
                 {
                     CategoricalData(path);
                     baseString = path;
                 }
-                else if (sheetName.Contains("prefabstring"))
+                else if (name.Contains("prefabstring"))
                 {
                     CategoricalData(path);
                 }
-                else if (sheetName.Contains("dslstring"))
+                else if (name.Contains("dslstring"))
                 {
                     CategoricalData(path);
                 }
@@ -416,9 +416,9 @@ namespace StringTool.Models
             }
 
             // 遍历目录下excel
-            foreach (var dir in Utility.GetAllExcel(ToolConfig.ExcelDir))
+            foreach (var path in Utility.GetAllExcel(ToolConfig.ExcelDir))
             {
-                DelDuplicateConfigFile(dir);
+                DelDuplicateConfigFile(path);
             }
         }
 
@@ -493,8 +493,8 @@ namespace StringTool.Models
                 {
                     for (int i = 0; i < keyCells.Count; i++)
                     {
-                        ICell keycell = row.GetCell(keyCells[i]);
-                        string key = GetValue(keycell);
+                        ICell keyCell = row.GetCell(keyCells[i]);
+                        string key = GetValue(keyCell);
                         // Rows with an empty key are ignored, so their CN text never takes part in
                         // de-duplication.
                         if (!string.IsNullOrEmpty(key))
@@ -507,7 +507,7 @@ namespace StringTool.Models
                             {
                                 if (value != key)
                                 {
-                                    if (keycell != null) keycell.SetCellValue(value);
+                                    if (keyCell != null) keyCell.SetCellValue(value);
                                     isWrite = true;
                                     Log.Info($"======== 重复翻译：excel={fileName} Sheet={sheet.SheetName} line={rowIndex + 1} key={key}\n");
                                 }
@@ -537,11 +537,11 @@ namespace StringTool.Models
             }
 
             // 遍历目录下excel
-            foreach (var dir in Utility.GetAllExcel(ToolConfig.ExcelDir))
+            foreach (var path in Utility.GetAllExcel(ToolConfig.ExcelDir))
             {
-                if (File.Exists(dir))
+                if (File.Exists(path))
                 {
-                    IWorkbook workbook = ExcelHelper.CreateWorkbook(dir);
+                    IWorkbook workbook = ExcelHelper.CreateWorkbook(path);
                     for (int i = 0; i < workbook.NumberOfSheets; i++)
                     {
                         ISheet sheet = workbook.GetSheetAt(i);
@@ -549,14 +549,14 @@ namespace StringTool.Models
                         // main表不处理
                         if (sheet.SheetName.ToLower().Trim() != "main")
                         {
-                            Log.Info("======== 提取" + Path.GetFileName(dir) + " Sheet = " + sheet.SheetName + " ========\n");
-                            ExtractString(sheet, dir);
+                            Log.Info("======== 提取" + Path.GetFileName(path) + " Sheet = " + sheet.SheetName + " ========\n");
+                            ExtractString(sheet, path);
                         }
                     }
                 }
                 else
                 {
-                    Log.Error("Excel文件不存在：" + dir);
+                    Log.Error("Excel文件不存在：" + path);
                 }
             }
         }
@@ -587,12 +587,12 @@ namespace StringTool.Models
             // 遍历所有行
             for (int rowIndex = sheet.LastRowNum; rowIndex > Constant.I18NStartRow - 1; rowIndex--)
             {
-                IRow languageTemp = sheet.GetRow(rowIndex);
+                IRow row = sheet.GetRow(rowIndex);
                 for (int i = 0; i < columnIndices.Count; i++)
                 {
                     int columnIndex = columnIndices[i];
                     // 清空数据
-                    languageTemp?.GetCell(columnIndex)?.SetCellValue(string.Empty);
+                    row?.GetCell(columnIndex)?.SetCellValue(string.Empty);
                 }
             }
         }
@@ -616,10 +616,10 @@ namespace StringTool.Models
             IWorkbook workbook = ExcelHelper.CreateWorkbook(path);
 
             //1 清理掉表格中旧的翻译
-            var sheetName = path.ToLower();
+            var name = path.ToLower();
             // Only basestring and prefabstring sheets are wiped first. Config and dsl sheets keep
             // old translations wherever the library has no entry for that CN text.
-            if (sheetName.Contains("basestring") || sheetName.Contains("prefabstring"))
+            if (name.Contains("basestring") || name.Contains("prefabstring"))
             {
                 ClearTranslatedString(workbook);
             }
@@ -704,10 +704,10 @@ namespace StringTool.Models
 
             // The sheet is rebuilt from _extracted in insertion order, which is the order keys
             // were first met across all workbooks, so ExtractAllExcel must run before this.
-            int row1 = Constant.I18NStartRow;
+            int nextRowIndex = Constant.I18NStartRow;
             foreach (KeyValuePair<string, string> kvp in _extracted)
             {
-                IRow row = sheet.CreateRow(row1++);
+                IRow row = sheet.CreateRow(nextRowIndex++);
                 row.CreateCell(0).SetCellValue(kvp.Key);
                 // Only the key and CN cells are written, so any other columns of the rebuilt rows
                 // start out empty.
@@ -1033,7 +1033,7 @@ namespace StringTool.Models
                 Log.Error(path + " 没有找到Summary列");
             }
 
-            HashSet<object> debugKeys = new HashSet<object>();
+            HashSet<uint> writtenIds = new HashSet<uint>();
             // 静态扫描baseString，取第一列id和Summary列
             int rowCount = sheet.LastRowNum;
             for (int rowIndex = Constant.I18NStartRow; rowIndex < (rowCount + 1); rowIndex++)
@@ -1048,9 +1048,9 @@ namespace StringTool.Models
                         // For example, id 1001 becomes "public const uint Key_1001 = 1001;".
                         var uintId = (uint)keyCell.NumericCellValue;
                         var key = $"Key_{uintId}";
-                        if (!debugKeys.Contains(uintId))
+                        if (!writtenIds.Contains(uintId))
                         {
-                            debugKeys.Add(uintId);
+                            writtenIds.Add(uintId);
                             var summary = GetValue(row.GetCell(summaryIndex));
                             // The XML summary block is written only when the Summary cell has
                             // text.

@@ -162,8 +162,8 @@ namespace StringTool.Models
 
         private void UpdateRowData(IRow row, IRow target)
         {
-            int maxRowIndex = row.LastCellNum;
-            for (int i = 0; i < maxRowIndex; i++)
+            int cellCount = row.LastCellNum;
+            for (int i = 0; i < cellCount; i++)
             {
                 string value = row.GetCell(i)?.GetValue();
                 // Empty import cells never clear library text, and unmapped columns are ignored.

@@ -101,9 +101,9 @@ namespace StringTool.Utilities
 			if(!Directory.Exists(folder))
 				return;
 			DirectoryInfo di = new DirectoryInfo(folder);
-			var _Files = di.GetFiles("*");
-			var _Dir = di.GetDirectories();
-			foreach(var file in _Files)
+			var files = di.GetFiles("*");
+			var dirs = di.GetDirectories();
+			foreach(var file in files)
 			{
 				if(file.Name.EndsWith(suffix))
 				{
@@ -113,9 +113,9 @@ namespace StringTool.Utilities
 
 			if(!recursive) return;
 
-			foreach(var _dir in _Dir)
+			foreach(var dir in dirs)
 			{
-				GetFiles(refFiles, _dir.FullName, suffix, true);
+				GetFiles(refFiles, dir.FullName, suffix, true);
 			}
 		}
 
