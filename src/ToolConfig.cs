@@ -62,7 +62,7 @@ namespace StringTool
 				// This is always derived from LocalizationDir and is never passed in.
 				I18nSourceDir = Path.Combine(LocalizationDir, "I18nSource");
 			}
-			catch (System.Exception e)
+			catch (Exception e)
 			{
 				Log.Error(e.Message + "\n" + e.StackTrace);
 				throw;

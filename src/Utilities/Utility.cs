@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
 
 
 namespace StringTool.Utilities
@@ -132,7 +130,7 @@ namespace StringTool.Utilities
 			case CellType.Numeric:
 				// Invariant culture keeps a decimal point on any locale, giving 1.5 rather than
 				// 1,5.
-				value = (cell.NumericCellValue).ToString(CultureInfo.InvariantCulture);
+				value = cell.NumericCellValue.ToString(CultureInfo.InvariantCulture);
 				break;
 			case CellType.String:
 				value = cell.StringCellValue;
